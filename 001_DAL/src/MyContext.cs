@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
@@ -24,7 +25,7 @@ namespace DAL
         /// <summary>
         /// The context owns the connection and disposes it with itself.
         /// </summary>
-        public MyContext() : base(new SqlConnection(@"server=db-server.example\sql10;Database=PMTest;integrated security=True;"), true)
+        public MyContext() : base(new SqlConnection(ConfigurationManager.ConnectionStrings["MyContext"].ConnectionString), true)
         {
             var adapter = (IObjectContextAdapter)this;
             adapter.ObjectContext.ObjectMaterialized += (sender, e) =>
@@ -42,7 +43,7 @@ namespace DAL
             Ignore(modelBuilder);
             // Runs after AddEntities and Ignore, so only the registered types are mapped to their
             // base table names.
-            modelBuilder.Entities().Configure(entity => entity.ToTable(EntityBase.GetBaseTableName(entity.ClrType)));
+            modelBuilder.Types().Configure(entity => entity.ToTable(EntityBase.GetBaseTableName(entity.ClrType)));
             SetPrimaryKeys(modelBuilder);
         }
 
@@ -106,7 +107,7 @@ namespace DAL
             modelBuilder.Ignore<MobileDocument>();
             modelBuilder.Ignore<ReleaseVersionSHBTask>();
             modelBuilder.Ignore<MobileDocumentAssignment>();
-            modelBuilder.Entities().Configure(conf =>
+            modelBuilder.Types().Configure(conf =>
             {
                 // A property is kept only if it has a Column attribute that is either not
                 // database-generated or a primary key, and is not app-generated; all others are

@@ -48,7 +48,7 @@ namespace ProjectManagerCodeFirst
             
             // An inner join drops any leave record whose VacationKind has no matching Constant
             // Code.
-            var innerJoinQuery =parameterizedQuery.Join(dbContext.GetDbSet<Constant>(),
+            var innerJoinQuery =parameterizedQuery.Join(dbContext.GetDbSet<Constant>().ToList(),
                     v => v.VacationKind,
                     c => c.Code,
                     (v, c) => new { v.Id, v.Owner, v.VacationKind, c.String });

@@ -2,6 +2,7 @@ using System;
 using System.Data.Entity;
 using System.Linq.Expressions;
 using System.Linq.Dynamic;
+using DynamicExpression = System.Linq.Dynamic.DynamicExpression;
 using System.Text.RegularExpressions;
 using Tools.Cmn;
 
