@@ -21,10 +21,8 @@ namespace ContextByPython
             {
                 source.Execute(scope);
                 context = scope.GetVariable("MyClass");
-                // The class object is returned, not this instance; the call only checks that
-                // construction succeeds.
                 ret = context();
-                return context;
+                return ret;
             }
             catch { return null; }
         }

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = ProjectManager.Cmn.Task;
 namespace MyCompiler
 {
     public class CompilerClass
@@ -13,7 +14,7 @@ namespace MyCompiler
             param.GenerateInMemory = true;
             param.ReferencedAssemblies.Add("System.dll");
             // Supplies LINQ for the using System.Linq in the compiled source.
-            param.ReferencedAssemblies.Add("System.core.dll");
+            param.ReferencedAssemblies.Add("System.Core.dll");
             param.ReferencedAssemblies.Add("DAL.dll");
             param.IncludeDebugInformation = false;
             CompilerResults result = provider.CompileAssemblyFromSource(param,
@@ -62,8 +63,8 @@ namespace MyCompiler
 
         /// <summary>
         /// Compiles a fixed filter into a new in-memory assembly on every call and returns the
-        /// filtered query; the compiled method takes and returns IQueryable&lt;MyTask&gt;, so the
-        /// input is passed to it as is and the result is cast back to IQueryable&lt;Task&gt;.
+        /// filtered query; the compiled method takes and returns IQueryable&lt;Task&gt; of
+        /// ProjectManager.Cmn, so the input is passed to it as is and the result is cast back.
         /// </summary>
         public IQueryable<Task> GetTestQueryableByCompile(IQueryable<Task> input)
         {
@@ -71,12 +72,12 @@ namespace MyCompiler
             CompilerParameters param = new CompilerParameters();
             param.GenerateInMemory = true;
             param.ReferencedAssemblies.Add("System.dll");
-            param.ReferencedAssemblies.Add("System.core.dll");
+            param.ReferencedAssemblies.Add("System.Core.dll");
             param.ReferencedAssemblies.Add("DAL.dll");
             // These extra references are needed only by this method's source; the greeting source
             // compiles against System, System.Core and DAL alone.
-            param.ReferencedAssemblies.Add("projectmanager.cmn.dll");
-            param.ReferencedAssemblies.Add("tools.cmn.dll");
+            param.ReferencedAssemblies.Add("ProjectManager.Cmn.dll");
+            param.ReferencedAssemblies.Add("Tools.Cmn.dll");
             param.IncludeDebugInformation = false;
             CompilerResults result = provider.CompileAssemblyFromSource(param,
                        @"
@@ -92,7 +93,7 @@ namespace MyCompiler
                 {
                     public static class FilterClass
                     {
-                        public static IQueryable<MyTask> GetTestQueryable(IQueryable<MyTask> input)
+                        public static IQueryable<ProjectManager.Cmn.Task> GetTestQueryable(IQueryable<ProjectManager.Cmn.Task> input)
                         {
                             return input.Where(task => task.Id > 193986);
                         }
