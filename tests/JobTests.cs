@@ -20,17 +20,15 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs and their rules, on rows seeded through the SQL Server stand-in.
+    /// The rows that the jobs are tested on, seeded through the SQL Server stand-in and deleted after.
     /// </summary>
-    public class JobTests
+    public class Rows : IDisposable
     {
-        static JobTests()
+        public Rows()
         {
             ServerInitializer.EnsureInit();
             Database.SetInitializer<MyContext>(null);
-            Execute("delete from [pm].[Task] where [Id] in (193986, 193987) or [Id] > 900000");
-            Execute("delete from [pm].[Constant] where [Id] > 900000");
-            Execute("delete from [pm].[Vacation] where [Id] > 800000");
+            Dispose();
             for (var id = 900001; id <= 900025; id++)
                 Execute("insert into [pm].[Task] values (@p0, @p1, @p2, @p3)", id, "1390/01/01", 1, 16);
             // Each of these fails one condition of Main's filter; the last two are for the compiled filter.
@@ -46,6 +44,13 @@ namespace Tests
                 Execute("insert into [pm].[Vacation] values (@p0, @p1, @p2, @p3, @p4)", leave);
         }
 
+        public void Dispose()
+        {
+            Execute("delete from [pm].[Task] where [Id] in (193986, 193987) or [Id] > 900000");
+            Execute("delete from [pm].[Constant] where [Id] > 900000");
+            Execute("delete from [pm].[Vacation] where [Id] > 800000");
+        }
+
         static void Execute(string sql, params object[] values)
         {
             using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["MyContext"].ConnectionString))
@@ -57,7 +62,13 @@ namespace Tests
                 command.ExecuteNonQuery();
             }
         }
+    }
 
+    /// <summary>
+    /// The jobs and their rules.
+    /// </summary>
+    public class JobTests : IClassFixture<Rows>
+    {
         static string Output(Action action)
         {
             var output = new StringWriter();
