@@ -43,6 +43,8 @@ namespace Tests
             Assert.True(keep(new Task { ActualBeginDate = "1390/01/01", FromUser = 5 }));
             Assert.False(keep(new Task { ActualBeginDate = "1390/01/01", FromUser = 99 }));
             Assert.False(keep(new Task { ActualBeginDate = "1390/02/01", FromUser = 5 }));
+            keep = TestDynamicClass.FilterStrToPredicate<Task>(new EntityList(), "ActualBeginDate is 'this is not it'");
+            Assert.True(keep(new Task { ActualBeginDate = "this is not it" }));
         }
 
         [Fact]

@@ -20,10 +20,11 @@ namespace ProjectManagerCodeFirst
             // double quotes.
             filter = filter.Replace('\'', '"');
             // "is not" is replaced before "is", otherwise the second pattern would turn "x is not
-            // y" into "x = not y".
-            var regEx = new Regex(@"\s+[i|I][s|S]\s+[n|N][o|O][t|T]\s+");
+            // y" into "x = not y". Only words outside string literals (an even number of quotes
+            // follows) are replaced.
+            var regEx = new Regex(@"\s+[i|I][s|S]\s+[n|N][o|O][t|T]\s+(?=([^""]*""[^""]*"")*[^""]*$)");
             string filterRE = regEx.Replace(filter, " != ");//need for empty lookup
-            regEx = new Regex(@"\s+[i|I][s|S]\s+");
+            regEx = new Regex(@"\s+[i|I][s|S]\s+(?=([^""]*""[^""]*"")*[^""]*$)");
             filterRE = regEx.Replace(filterRE, " = ");//need for empty lookup
 
             LambdaExpression lambdaExpression = entityList.GetLambdaExpression<T>(filterRE);
