@@ -7,6 +7,7 @@ namespace MyCompiler
 {
     public class CompilerClass
     {
+        static System.Reflection.MethodInfo compiledFilter;
         public void TestCompiler()
         {
             CodeDomProvider provider = CodeDomProvider.CreateProvider("C#");
@@ -37,8 +38,8 @@ namespace MyCompiler
                         }
                     }
                 }");
-            // After errors are printed and a line is read, execution continues, so the
-            // CompiledAssembly access below is still reached.
+            // After errors are printed and a line is read, the method returns, since there is no
+            // CompiledAssembly to run.
             if (result.Errors.Count > 0)
             {
                 foreach (CompilerError error in result.Errors)
@@ -48,6 +49,7 @@ namespace MyCompiler
                 }
                 Console.WriteLine("Press Any Key....");
                 Console.ReadLine();
+                return;
             }
 
             var asm = result.CompiledAssembly;
@@ -62,12 +64,15 @@ namespace MyCompiler
 
 
         /// <summary>
-        /// Compiles a fixed filter into a new in-memory assembly on every call and returns the
-        /// filtered query; the compiled method takes and returns IQueryable&lt;Task&gt; of
-        /// ProjectManager.Cmn, so the input is passed to it as is and the result is cast back.
+        /// Compiles a fixed filter into an in-memory assembly on the first call and returns the
+        /// filtered query, or null when it does not compile; the compiled method takes and returns
+        /// IQueryable&lt;Task&gt; of ProjectManager.Cmn, so the input is passed to it as is and the
+        /// result is cast back.
         /// </summary>
         public IQueryable<Task> GetTestQueryableByCompile(IQueryable<Task> input)
         {
+            if (compiledFilter != null)
+                return (IQueryable<Task>)compiledFilter.Invoke(null, new object[] { input });
             CodeDomProvider provider = CodeDomProvider.CreateProvider("C#");
             CompilerParameters param = new CompilerParameters();
             param.GenerateInMemory = true;
@@ -108,11 +113,12 @@ namespace MyCompiler
                 }
                 Console.WriteLine("Press Any Key....");
                 Console.ReadLine();
+                return null;
             }
 
             var asm = result.CompiledAssembly;
 
-            var method = asm.GetType("DynamicFilter.FilterClass").GetMethod("GetTestQueryable");
+            var method = compiledFilter = asm.GetType("DynamicFilter.FilterClass").GetMethod("GetTestQueryable");
 
             // Because the returned value is an IQueryable, the Where filter is only composed here
             // and runs when the caller enumerates the result.
