@@ -1,3 +1,4 @@
+using System;
 using IronPython.Hosting;
 using Microsoft.Scripting.Hosting;
 using System.IO;
@@ -24,7 +25,7 @@ namespace ContextByPython
                 ret = context();
                 return ret;
             }
-            catch { return null; }
+            catch (Exception e) { Console.WriteLine(" {0}", e.Message); return null; }
         }
     }
 }
