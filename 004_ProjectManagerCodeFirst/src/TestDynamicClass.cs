@@ -14,8 +14,6 @@ namespace ProjectManagerCodeFirst
         public static Predicate<T> FilterStrToPredicate<T>(IEntityList entityList, string filter)
             where T : EntityBase, new()
         {
-            bool alwaysTrue = true;
-
             // Single quotes become double quotes, since Dynamic LINQ reads string literals in
             // double quotes.
             filter = filter.Replace('\'', '"');
@@ -33,8 +31,7 @@ namespace ProjectManagerCodeFirst
 
             // The expression is compiled once here; each call of the predicate only invokes it,
             // through DynamicInvoke.
-            return entity => alwaysTrue && (bool)lambdaExpressionDelegate.DynamicInvoke(entity)
-                    && true;
+            return entity => (bool)lambdaExpressionDelegate.DynamicInvoke(entity);
 
         }
 
