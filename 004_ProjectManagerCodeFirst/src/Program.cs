@@ -35,12 +35,12 @@ namespace ProjectManagerCodeFirst
                 Console.Write("{0} - {1} ", t.Id, t.ActualBeginDate);
             }
 
-            SqlParameter param2 = new SqlParameter("@UserId", 97);
+            SqlParameter userIdParam = new SqlParameter("@UserId", 97);
             // The raw SQL result is queried in memory after AsQueryable, so the ToDate condition
             // runs on the client for each returned row.
             var parameterizedQuery =
                 from e in
-                    dbContext.Database.SqlQuery<Vacation>("select * from pm.fn_Vacation_Get(@UserId) where createDate > '1390/05/25' ", param2).
+                    dbContext.Database.SqlQuery<Vacation>("select * from pm.fn_Vacation_Get(@UserId) where createDate > '1390/05/25' ", userIdParam).
                         AsQueryable()
                 where !e.ToDate.Greater("1390/09/05")
                 select e;
@@ -62,7 +62,7 @@ namespace ProjectManagerCodeFirst
         
         }
 
-        static void TestDeleagate()
+        static void TestDelegate()
         {
 
         }
@@ -75,7 +75,7 @@ namespace ProjectManagerCodeFirst
                     Console.WriteLine();
 
                 // GetTypes can throw when an assembly's types cannot all be loaded.
-                Type type = assembly.GetTypes().AsEnumerable()
+                Type type = assembly.GetTypes()
                     .FirstOrDefault(t => t.Name == contextTypeName && typeof(DbContext).IsAssignableFrom(t));
                 if (type != null)
                     return type;
